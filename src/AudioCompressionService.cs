@@ -38,30 +38,27 @@ namespace StreamRecorders2
                     "ffmpeg.exe not found.");
             }
 
-            // ArgumentList quotes each path itself, so spaces in file names are safe without
-            // manual quoting.
+            // Each path is quoted, so spaces in file names are safe.
             ProcessStartInfo psi =
                 new()
                 {
                     FileName = ffmpeg,
 
-                    ArgumentList =
-                    {
-                        "-y",
-                        "-i", inputFile,
+                    Arguments =
+                        "-y " +
+                        $"-i \"{inputFile}\" " +
 
-                        "-c:a", codec,
+                        $"-c:a {codec} " +
 
                         // 8 kHz
-                        "-ar", "8000",
+                        "-ar 8000 " +
 
                         // Mono
-                        "-ac", "1",
+                        "-ac 1 " +
 
-                        "-b:a", "16k",
+                        "-b:a 16k " +
 
-                        outputFile
-                    },
+                        $"\"{outputFile}\"",
 
                     UseShellExecute = false,
                     CreateNoWindow = true,

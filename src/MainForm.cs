@@ -609,6 +609,11 @@ namespace StreamRecorders2
                 channel.RowPanel.Dispose();
             }
 
+            // A deleted channel stops monitoring and recording, as Pause and Stop do.
+            channel.Monitoring = false;
+            channel.MonitorToken?.Cancel();
+            StopRecording(channel);
+
             channels.Remove(channel);
             ConfigService.Save(channels);
         }
@@ -803,9 +808,8 @@ namespace StreamRecorders2
             {
                 try
                 {
-                    // MonitorStream catches its own failures and returns normally, so the loop
-                    // calls it again straight away. The backoff path below is taken only for
-                    // exceptions that escape it.
+                    // MonitorStream rethrows a failed connect or read after showing the channel
+                    // offline, so the next attempt waits out the backoff path below.
                     reconnectAttempts = 0;
                     // IsOnline is cleared before each connect, so MonitorMetadata and the activity
                     // meters stay idle until MonitorStream confirms the stream.
@@ -1011,8 +1015,7 @@ namespace StreamRecorders2
                         UpdateChannelStatus(channel, true);
                     }));
                     using (var stream =
-                        await response.Content.ReadAsStreamAsync(
-                            token))
+                        await response.Content.ReadAsStreamAsync())
                     {
                         byte[] buffer = new byte[8192];
 
@@ -1055,7 +1058,7 @@ namespace StreamRecorders2
                                     // ends the method quietly.
                                     try
                                     {
-                                        var readTask = stream.ReadAsync(buffer, linkedCts.Token);
+                                        var readTask = stream.ReadAsync(buffer, 0, buffer.Length, linkedCts.Token);
 
                                         int bytesRead = await readTask;
                                         channel.ActivityLevel = bytesRead;
@@ -1132,6 +1135,7 @@ namespace StreamRecorders2
                 channel.IsOnline = false;
 
                 BeginInvoke(new Action(() => UpdateChannelStatus(channel, false)));
+                throw;
             }
             catch (OperationCanceledException)
             {
@@ -1142,6 +1146,7 @@ namespace StreamRecorders2
                 channel.IsOnline = false;
 
                 BeginInvoke(new Action(() => UpdateChannelStatus(channel, false)));
+                throw;
             }
         }
 

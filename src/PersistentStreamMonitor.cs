@@ -289,9 +289,10 @@ namespace StreamRecorders2
             }
             catch { }
 
-            // The source is disposed but stays assigned, so a second Stop calls Cancel on a
-            // disposed source.
+            // The source is disposed and cleared, so a second Stop, or Dispose after Stop, finds
+            // nothing to cancel.
             _cts?.Dispose();
+            _cts = null;
         }
 
         public void Dispose()

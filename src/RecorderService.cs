@@ -83,7 +83,7 @@ namespace StreamRecorders2
             // A failed status throws here before any file is created.
             response.EnsureSuccessStatusCode();
             using var stream =
-                await response.Content.ReadAsStreamAsync(token);
+                await response.Content.ReadAsStreamAsync();
             var file =
                 File.Create(fileName);
             try
@@ -123,6 +123,8 @@ namespace StreamRecorders2
                     int bytesRead =
                         await stream.ReadAsync(
                                 buffer,
+                                0,
+                                buffer.Length,
                                 token
                         );
 
@@ -135,7 +137,9 @@ namespace StreamRecorders2
                         break;
 
                     await file.WriteAsync(
-                            buffer.AsMemory(0, bytesRead),
+                            buffer,
+                            0,
+                            bytesRead,
                             token
                     );
                 }

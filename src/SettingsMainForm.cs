@@ -104,7 +104,7 @@ namespace StreamRecorders2
         {
             try
             {
-                await MailKitService.TestConnection();
+                await EmailService.SendTestEmail();
 
                 MessageBox.Show(
                 "Test message sent.",
