@@ -56,8 +56,8 @@ namespace StreamRecorders2
             // AboutMainForm
             // 
             AcceptButton = btnOk;
-            AutoScaleDimensions = new SizeF(7F, 15F);
-            AutoScaleMode = AutoScaleMode.Font;
+            AutoScaleDimensions = new SizeF(96F, 96F);
+            AutoScaleMode = AutoScaleMode.Dpi;
             ClientSize = new Size(284, 115);
             Controls.Add(lblProduct);
             Controls.Add(lblVersion);
