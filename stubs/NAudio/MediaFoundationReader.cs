@@ -11,7 +11,7 @@ namespace NAudio.Wave
     {
         private readonly Process ffmpeg;
         private readonly Stream pcm;
-        private readonly WaveFormat waveFormat;
+        private readonly WaveFormat waveFormat = null!;
 
         /// <summary>
         /// Returns once ffmpeg has written the WAV header, having probed no more than 32 KB of the
@@ -40,8 +40,7 @@ namespace NAudio.Wave
             try
             {
                 var header = new BinaryReader(pcm);
-                if (Encoding.ASCII.GetString(header.ReadBytes(12)) is not { Length: 12 } riff ||
-                    !riff.StartsWith("RIFF"))
+                if (!Encoding.ASCII.GetString(header.ReadBytes(12)).StartsWith("RIFF"))
                     throw new EndOfStreamException();
 
                 // The chunks before the samples: fmt gives the format, others are skipped.
@@ -66,9 +65,6 @@ namespace NAudio.Wave
                 lock (errors)
                     throw new IOException($"Can't open {url}: {errors.ToString().Trim()}");
             }
-
-            if (waveFormat == null)
-                throw new IOException($"No audio format in {url}");
         }
 
         public override WaveFormat WaveFormat => waveFormat;
