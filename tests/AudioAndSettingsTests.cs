@@ -13,12 +13,6 @@ namespace StreamRecorders2.Tests
             return Ui.OpenForm<SettingsMainForm>();
         }
 
-        private static void CloseWith(Form dialog, string button)
-        {
-            Ui.Run(() => Ui.Button(dialog, button).PerformClick());
-            Ui.WaitUntil(() => !Application.OpenForms.Cast<Form>().Contains(dialog));
-        }
-
         [Fact]
         public void SettingsListTheDevicesAndOkSavesTheValuesWithTheMailPasswordEncrypted()
         {
@@ -34,7 +28,7 @@ namespace StreamRecorders2.Tests
                 Ui.Named<TextBox>(settings, "txtSmtpPort").Text = "2525";
                 Ui.Named<TextBox>(settings, "txtFromPassword").Text = "hunter2";
             });
-            CloseWith(settings, "OK");
+            Ui.CloseWith(settings, "OK");
 
             JsonElement saved = JsonDocument.Parse(File.ReadAllText(Beside("settings.json"))).RootElement;
             Assert.Equal(1, saved.GetProperty("AudioDeviceNumber").GetInt32());
@@ -49,7 +43,7 @@ namespace StreamRecorders2.Tests
                 Assert.Equal("mail.example.com", Ui.Named<TextBox>(settings, "txtSmtpHost").Text);
                 Assert.Equal("hunter2", Ui.Named<TextBox>(settings, "txtFromPassword").Text);
             });
-            CloseWith(settings, "Cancel");
+            Ui.CloseWith(settings, "Cancel");
         }
 
         [Fact]
@@ -65,7 +59,7 @@ namespace StreamRecorders2.Tests
             });
             Ui.ClickLater(Ui.Run(() => Ui.Button(settings, "OK")));
 
-            CloseWith(Ui.OpenMessageBox(), "OK");
+            Ui.CloseWith(Ui.OpenMessageBox(), "OK");
             Assert.Contains(settings, Ui.Run(() => Application.OpenForms.Cast<Form>().ToList()));
             Assert.Equal(before, File.ReadAllText(Beside("settings.json")));
         }
@@ -79,7 +73,7 @@ namespace StreamRecorders2.Tests
 
             SettingsMainForm settings = OpenSettings(form);
             Ui.Run(() => Ui.Named<CheckBox>(settings, "chkStartWithWindows").Checked = true);
-            CloseWith(settings, "OK");
+            Ui.CloseWith(settings, "OK");
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RunKey)!)
                 Assert.NotNull(key.GetValue("StreamRecorder2"));
 
@@ -90,7 +84,7 @@ namespace StreamRecorders2.Tests
                 Assert.True(box.Checked);
                 box.Checked = false;
             });
-            CloseWith(settings, "OK");
+            Ui.CloseWith(settings, "OK");
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RunKey)!)
                 Assert.Null(key.GetValue("StreamRecorder2"));
         }

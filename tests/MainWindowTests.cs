@@ -49,12 +49,8 @@ namespace StreamRecorders2.Tests
 
             Ui.ClickLater(add);
             dialog = Ui.OpenForm<AddChannelForm>();
-            Ui.Run(() =>
-            {
-                dialog.ChannelName = "Never";
-                Ui.Button(dialog, "Cancel").PerformClick();
-            });
-            Ui.WaitUntil(() => !Application.OpenForms.OfType<AddChannelForm>().Any());
+            Ui.Run(() => dialog.ChannelName = "Never");
+            Ui.CloseWith(dialog, "Cancel");
             Assert.Single(Rows(form));
             Assert.Single(SavedChannels());
         }
@@ -76,8 +72,7 @@ namespace StreamRecorders2.Tests
                 dialog.ShowMusicTitles = true;
                 Ui.Button(dialog, "OK").PerformClick();
             });
-            Form saved = Ui.OpenMessageBox();
-            Ui.Run(() => Ui.Button(saved, "OK").PerformClick());
+            Ui.CloseWith(Ui.OpenMessageBox(), "OK");
 
             ChannelInfo channel = Row(form, "New");
             Assert.Equal("New", Ui.Run(() => channel.NameLabel!.Text));
@@ -98,13 +93,11 @@ namespace StreamRecorders2.Tests
             Ui.WaitUntil(() => Size(Recordings) > 0);
 
             Ui.ClickLater(RowButton(form, "Gone", "🗑"));
-            Form question = Ui.OpenMessageBox();
-            Ui.Run(() => Ui.Button(question, "No").PerformClick());
+            Ui.CloseWith(Ui.OpenMessageBox(), "No");
             Assert.Equal(2, Rows(form).Count);
 
             Ui.ClickLater(RowButton(form, "Gone", "🗑"));
-            question = Ui.OpenMessageBox();
-            Ui.Run(() => Ui.Button(question, "Yes").PerformClick());
+            Ui.CloseWith(Ui.OpenMessageBox(), "Yes");
             Ui.WaitUntil(() => Rows(form).Count == 1);
             Assert.Equal("Kept", SavedChannels().Single().GetProperty("Name").GetString());
 
@@ -193,8 +186,7 @@ namespace StreamRecorders2.Tests
             string[] texts = Ui.Run(() => Ui.All(about).Select(c => c.Text).ToArray());
             Assert.Contains("StreamRecorder2", texts);
             Assert.Contains("Version 2.0.2", texts);
-            Ui.Run(() => Ui.Button(about, "OK").PerformClick());
-            Ui.WaitUntil(() => !Application.OpenForms.OfType<AboutMainForm>().Any());
+            Ui.CloseWith(about, "OK");
         }
     }
 }

@@ -61,9 +61,8 @@ namespace StreamRecorders2.Tests
                     List<Panel> slots = Ui.All(schedule).OfType<Panel>().Where(p => p.Tag is ScheduleCell).ToList();
                     Assert.Equal(7 * 12, slots.Count);
                     Ui.Click(slots.Single(p => p.Tag is ScheduleCell c && c.Day * 12 + c.Slot == due));
-                    Ui.Button(schedule, button).PerformClick();
                 });
-                Ui.WaitUntil(() => !Application.OpenForms.OfType<ScheduleForm>().Any());
+                Ui.CloseWith(schedule, button);
             }
 
             ClickDueSlotThen("Cancel");

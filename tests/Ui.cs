@@ -62,6 +62,15 @@ namespace StreamRecorders2.Tests
             WaitFor(() => Application.OpenForms.OfType<T>().FirstOrDefault());
 
         /// <summary>
+        /// Clicks a dialog's button and waits until the dialog has closed.
+        /// </summary>
+        public static void CloseWith(Form dialog, string button)
+        {
+            Run(() => Button(dialog, button).PerformClick());
+            WaitUntil(() => !Application.OpenForms.Cast<Form>().Contains(dialog));
+        }
+
+        /// <summary>
         /// Mono shows MessageBox.Show as a form of its own.
         /// </summary>
         public static Form OpenMessageBox() =>
