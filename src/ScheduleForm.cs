@@ -232,6 +232,7 @@ namespace StreamRecorders2
 			this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(760, 595);
+			this.Font = new System.Drawing.Font("Segoe UI", 9F);
 			this.Controls.Add(this.btnOk);
 			this.Controls.Add(this.btnCancel);
 			this.Controls.Add(this.tableSchedule);

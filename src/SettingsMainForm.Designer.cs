@@ -392,6 +392,7 @@ namespace StreamRecorders2
             AutoScaleMode = AutoScaleMode.Font;
             BackColor = SystemColors.ControlLightLight;
             ClientSize = new Size(686, 429);
+            Font = new Font("Segoe UI", 9F);
             Controls.Add(rbArchiveMaximum);
             Controls.Add(rbArchiveLossless);
             Controls.Add(chkStartWithWindows);
