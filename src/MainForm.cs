@@ -59,6 +59,8 @@ namespace StreamRecorders2
             // Every saved channel gets a row and starts monitoring at startup.
             foreach (var channel in channels)
             {
+                // A saved Recording flag is not a running recording; every row starts at 🔴.
+                channel.Recording = false;
                 AddTestChannel(channel);
                 StartMonitoring(channel);
             }
@@ -537,7 +539,7 @@ namespace StreamRecorders2
             }
         }
 
-        void StartRecording(ChannelInfo channel, bool bySchedule = false)
+        async void StartRecording(ChannelInfo channel, bool bySchedule = false)
         {
             channel.RecordingBySchedule = bySchedule;
 
@@ -548,24 +550,30 @@ namespace StreamRecorders2
             if (channel.Recording)
                 return;
 
+            var recordToken =
+                new CancellationTokenSource();
             try
             {
                 // Recording is set before RecordStream is called so that a second click or
-                // schedule tick sees it. The catch puts it back if the call throws.
+                // schedule tick sees it. The catch puts it back if the recording fails.
                 channel.Recording = true;
 
                 if (channel.RecButton != null)
                     channel.RecButton.Text = "⏹";
 
-                channel.RecordToken =
-                    new CancellationTokenSource();
+                channel.RecordToken = recordToken;
 
-                RecorderService.RecordStream(
+                await RecorderService.RecordStream(
                     channel,
                     channel.RecordToken.Token);
             }
             catch (Exception ex)
             {
+                // ⏹ and Delete cancel the token and have already put the row back; a newer
+                // recording may be running on it by now.
+                if (recordToken.IsCancellationRequested)
+                    return;
+
                 MessageBox.Show(ex.Message);
 
                 channel.Recording = false;

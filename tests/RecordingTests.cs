@@ -26,6 +26,37 @@ namespace StreamRecorders2.Tests
             Thread.Sleep(1500);
             Assert.Equal(size, Size(folder));
             Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 4));
+            Assert.DoesNotContain("MessageBoxForm", Ui.Run(() => Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name).ToList()));
+        }
+
+        [Fact]
+        public void AFailedRecordingShowsItsMessageAndPutsTheRowBack()
+        {
+            File.WriteAllText(Recordings, "not a folder");
+            Station station = NewStation();
+            MainForm form = StartProgram(Channel("Fail", station.Url));
+            ChannelInfo channel = Row(form, "Fail");
+            WaitForStatus(channel, "Online");
+
+            Ui.ClickLater(channel.RecButton!);
+            Ui.CloseWith(Ui.OpenMessageBox(), "OK");
+            Assert.Equal("🔴", Ui.Run(() => channel.RecButton!.Text));
+            Assert.False(channel.Recording);
+            File.Delete(Recordings);
+        }
+
+        [Fact]
+        public void AChannelSavedWhileRecordingStartsNotRecording()
+        {
+            Station station = NewStation();
+            ChannelInfo saved = Channel("Saved", station.Url);
+            saved.Recording = true;
+            MainForm form = StartProgram(saved);
+            ChannelInfo channel = Row(form, "Saved");
+            WaitForStatus(channel, "Online");
+
+            Ui.Run(() => channel.RecButton!.PerformClick());
+            Ui.WaitUntil(() => Size(Path.Combine(Recordings, "Saved")) > 0);
         }
 
         [Fact]
