@@ -80,8 +80,10 @@ namespace StreamRecorders2.Tests
             Station station = NewStation();
             MainForm form = StartProgram(Channel("Sched", station.Url));
             ChannelInfo channel = Row(form, "Sched");
-            DateTime now = DateTime.Now;
-            int due = ((int)now.DayOfWeek + 6) % 7 * 12 + now.Hour / 2;
+            // The slot due two minutes on, so a slot that ends before the first minute tick is not
+            // the one ticked; a tick in the next slot then comes within three minutes.
+            DateTime soon = DateTime.Now.AddMinutes(2);
+            int due = ((int)soon.DayOfWeek + 6) % 7 * 12 + soon.Hour / 2;
 
             void ClickDueSlotThen(string button)
             {
@@ -104,7 +106,7 @@ namespace StreamRecorders2.Tests
             Assert.Contains("true", File.ReadAllText(Beside("channels.json")));
 
             // The schedule is checked each minute; the due slot starts recording once online.
-            Ui.WaitUntil(() => channel.Recording, 75, "recording by schedule");
+            Ui.WaitUntil(() => channel.Recording, 200, "recording by schedule");
             Assert.True(channel.RecordingBySchedule);
             Ui.WaitUntil(() => Size(Path.Combine(Recordings, "Sched")) > 0);
         }
