@@ -40,8 +40,8 @@ namespace StreamRecorders2.Tests
 
             Ui.ClickLater(channel.RecButton!);
             Ui.CloseWith(Ui.OpenMessageBox(), "OK");
-            // The row is put back after MessageBox.Show returns, which can come after the box has closed.
-            Ui.WaitUntil(() => channel.RecButton!.Text == "🔴" && !channel.Recording, 15, "the row back to 🔴");
+            Assert.Equal("🔴", Ui.Run(() => channel.RecButton!.Text));
+            Assert.False(channel.Recording);
             File.Delete(Recordings);
         }
 
@@ -103,8 +103,7 @@ namespace StreamRecorders2.Tests
 
             ClickDueSlotThen("Ok");
             Assert.Equal(new[] { due }, channel.Schedule.Slots.Select((on, i) => on ? i : -1).Where(i => i >= 0));
-            // Saved after ShowDialog returns, which can come after the dialog has closed.
-            Ui.WaitUntil(() => File.ReadAllText(Beside("channels.json")).Contains("true"), 15, "the slot saved");
+            Assert.Contains("true", File.ReadAllText(Beside("channels.json")));
 
             // The schedule is checked each minute; the due slot starts recording once online.
             Ui.WaitUntil(() => channel.Recording, 200, "recording by schedule");

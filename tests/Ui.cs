@@ -62,12 +62,14 @@ namespace StreamRecorders2.Tests
             WaitFor(() => Application.OpenForms.OfType<T>().FirstOrDefault());
 
         /// <summary>
-        /// Clicks a dialog's button and waits until the dialog has closed.
+        /// Clicks a dialog's button and waits until the dialog has closed and its ShowDialog has
+        /// returned, so that what the caller does next has been done. Under Mono a dialog leaves
+        /// OpenForms before its ShowDialog returns.
         /// </summary>
         public static void CloseWith(Form dialog, string button)
         {
             Run(() => Button(dialog, button).PerformClick());
-            WaitUntil(() => !Application.OpenForms.Cast<Form>().Contains(dialog));
+            WaitUntil(() => !Application.OpenForms.Cast<Form>().Contains(dialog) && !dialog.Modal);
         }
 
         /// <summary>
