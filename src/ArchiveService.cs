@@ -60,19 +60,20 @@ namespace StreamRecorders2
                         channelDirectory,
                         $"{datePrefix}.zip");
 
-                // An existing zip is never rewritten or appended to, yet the day's files below are
-                // still deleted, so a rerun after a partial archive loses those recordings.
-                if (!File.Exists(zipPath))
+                // Update makes the zip or opens the one of a partial or earlier run that day, so
+                // the day's files below are in it before they are deleted.
                 {
                     using ZipArchive zip =
                         ZipFile.Open(
                             zipPath,
-                            ZipArchiveMode.Create);
+                            ZipArchiveMode.Update);
 
                     if (settings.ArchiveLossless)
                     {
                         foreach (string file in files)
                         {
+                            // A file a partial run already added is replaced, not doubled.
+                            zip.GetEntry(Path.GetFileName(file))?.Delete();
                             zip.CreateEntryFromFile(
                                 file,
                                 Path.GetFileName(file));
@@ -108,6 +109,7 @@ namespace StreamRecorders2
                                         file,
                                         compressedFile);
 
+                                    zip.GetEntry(Path.GetFileName(compressedFile))?.Delete();
                                     zip.CreateEntryFromFile(
                                         compressedFile,
                                         Path.GetFileName(

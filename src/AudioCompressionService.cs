@@ -65,7 +65,7 @@ namespace StreamRecorders2
                     RedirectStandardError = true
                 };
 
-            Process process =
+            using Process process =
                 new()
                 {
                     StartInfo = psi

@@ -330,7 +330,7 @@ namespace StreamRecorders2
 
         void btnAdd_Click(object sender, EventArgs e)
         {
-            AddChannelForm form = new AddChannelForm();
+            using AddChannelForm form = new AddChannelForm();
 
             if (form.ShowDialog() == DialogResult.OK)
             {
@@ -632,7 +632,7 @@ namespace StreamRecorders2
             Button btn = (Button)sender;
             ChannelInfo channel = (ChannelInfo)btn.Tag;
 
-            AddChannelForm form = new AddChannelForm();
+            using AddChannelForm form = new AddChannelForm();
 
             form.ChannelName = channel.Name;
             form.ChannelUrl = channel.Url;
@@ -1077,13 +1077,13 @@ namespace StreamRecorders2
                                         // A zero-byte read means the server closed the stream.
                                         // ConfirmOffline is started without being awaited and
                                         // mails only if the channel is still offline ten seconds
-                                        // later. Returning lets MonitorStreamWithReconnect connect
-                                        // again.
+                                        // later. The throw lets MonitorStreamWithReconnect connect
+                                        // again after its backoff.
                                         if (bytesRead == 0)
                                         {
                                             channel.IsOnline = false;
                                             ConfirmOffline(channel);
-                                            return;
+                                            throw new IOException("The server closed the stream.");
                                         }
 
                                         if (settings.SilenceDetectorEnabled)
@@ -1323,8 +1323,8 @@ namespace StreamRecorders2
                     SettingsService.Load();
 
                 // This catch covers only creating the output object. A failure in Init or Play
-                // goes to the outer catch, which shows a message and leaves the channel not
-                // listening.
+                // goes to the outer catch, which releases the reader and output, shows a message
+                // and leaves the channel not listening.
                 try
                 {
                     // Use the selected audio device
@@ -1344,6 +1344,12 @@ namespace StreamRecorders2
             }
             catch (Exception ex)
             {
+                audioOutput?.Dispose();
+                audioReader?.Dispose();
+
+                audioOutput = null;
+                audioReader = null;
+
                 MessageBox.Show(
                     ex.Message,
                     "Playback Error");

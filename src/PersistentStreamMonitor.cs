@@ -17,6 +17,9 @@ namespace StreamRecorders2
 
         public void StartMonitoring(List<Channel> channels)
         {
+            // A restart first stops the last start's tasks and releases their clients.
+            Dispose();
+
             // Each connection token is linked to this source, so one Cancel stops every channel.
             _cts = new CancellationTokenSource();
 
@@ -103,8 +106,8 @@ namespace StreamRecorders2
         }
 
         /// <summary>
-        /// Runs until the server closes the stream or the token is cancelled, keeping the last seen
-        /// title across updates.
+        /// Runs until the server closes the stream, which throws, or the token is cancelled, keeping
+        /// the last seen title across updates.
         /// </summary>
         private async Task ReadStreamContinuously(
             int channelId,
@@ -116,27 +119,28 @@ namespace StreamRecorders2
             using var stream = await response.Content.ReadAsStreamAsync();
             byte[] buffer = new byte[4096 * 2]; // 8KB buffer
             int bytesSinceLastMetadata = 0;
-            // The interval is fixed here rather than taken from the icy-metaint header.
-            int metadataInterval = 8192; // ICY interval (standard)
+            // The interval comes from the icy-metaint header; without it no metadata is sent.
+            int.TryParse(GetHeaderValue(response.Headers, "icy-metaint"), out int metadataInterval);
             string lastTitle = "";
             DateTime lastUpdate = DateTime.UtcNow;
 
             while (true)
             {
-                int bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, token);
-                // A zero-byte read means the server ended the stream, which ends monitoring for
-                // this channel.
-                if (bytesRead == 0) break;
+                // A read stops at the interval, so the metadata length byte is read next.
+                int bytesRead = await stream.ReadAsync(buffer, 0,
+                    metadataInterval > 0 ? Math.Min(buffer.Length, metadataInterval - bytesSinceLastMetadata) : buffer.Length,
+                    token);
+                // A zero-byte read means the server ended the stream, which is reported offline.
+                if (bytesRead == 0) throw new IOException("The server closed the stream.");
 
                 bytesSinceLastMetadata += bytesRead;
 
                 // Lees en parse ICY metadata wanneer het interval bereikt is
-                if (bytesSinceLastMetadata >= metadataInterval)
+                if (metadataInterval > 0 && bytesSinceLastMetadata >= metadataInterval)
                 {
                     try
                     {
-                        // The count restarts at zero, so bytes read past the interval in the same
-                        // buffer are not carried over.
+                        // No read crosses the interval, so the count restarts at zero.
                         bytesSinceLastMetadata = 0;
 
                         // ICY metadata header (1 byte lengte)

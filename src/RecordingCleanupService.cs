@@ -13,8 +13,14 @@ namespace StreamRecorders2
             if (!settings.AutoDeleteEnabled)
                 return;
 
+            // An empty path means the "Recordings" folder that recording falls back to.
+            string baseFolder =
+                string.IsNullOrWhiteSpace(settings.RecordingsPath)
+                    ? "Recordings"
+                    : settings.RecordingsPath;
+
             if (!Directory.Exists(
-                    settings.RecordingsPath))
+                    baseFolder))
                 return;
 
             // With AutoDeleteDays of 7, files created more than seven days before now are removed.
@@ -25,7 +31,7 @@ namespace StreamRecorders2
             // All file types in every subfolder are checked, not only recordings.
             foreach (string file in
                 Directory.GetFiles(
-                    settings.RecordingsPath,
+                    baseFolder,
                     "*.*",
                     SearchOption.AllDirectories))
             {

@@ -25,7 +25,7 @@ namespace StreamRecorders2
                 { "chat_id", settings.TelegramChatId },
                 { "text", text }
             });
-            var response = await httpClient.PostAsync(url, content);
+            using var response = await httpClient.PostAsync(url, content);
             // A non-success status from the Telegram API throws to the caller.
             response.EnsureSuccessStatusCode();
         }

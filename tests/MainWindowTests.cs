@@ -148,8 +148,11 @@ namespace StreamRecorders2.Tests
             Assert.Equal("705 kbps", Ui.Run(() => channel.BitrateLabel!.Text));
         }
 
-        [Fact]
-        public void AnUnreachableChannelIsRetriedWithBackoffAndShowsOffline()
+        [Theory]
+        [InlineData("", 3)]
+        // Headers, then the stream ends; each try also has the format probe's connection.
+        [InlineData("HTTP/1.0 200 OK\r\n\r\n", 6)]
+        public void AnUnreachableOrEndingChannelIsRetriedWithBackoffAndShowsOffline(string reply, int most)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -160,6 +163,12 @@ namespace StreamRecorders2.Tests
                 {
                     using TcpClient client = await listener.AcceptTcpClientAsync();
                     Interlocked.Increment(ref attempts);
+                    var request = new StreamReader(client.GetStream());
+                    while (reply != "" && await request.ReadLineAsync() is { Length: > 0 })
+                    {
+                    }
+                    byte[] bytes = System.Text.Encoding.ASCII.GetBytes(reply);
+                    client.GetStream().Write(bytes, 0, bytes.Length);
                 }
             });
             try
@@ -168,7 +177,7 @@ namespace StreamRecorders2.Tests
 
                 Thread.Sleep(8000);
                 WaitForStatus(Row(form, "Dropped"), "Offline");
-                Assert.InRange(attempts, 1, 3);
+                Assert.InRange(attempts, 1, most);
             }
             finally
             {

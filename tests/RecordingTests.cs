@@ -141,6 +141,14 @@ namespace StreamRecorders2.Tests
             Assert.All(zip.Entries, e => Assert.Equal(Station.Wav(44100, (1, 0.5)).Length, e.Length));
             Assert.Equal(new[] { Yesterday + ".zip", DateTime.Today.ToString("yyyy-MM-dd") + "_09-00-00.mp3" }.OrderBy(f => f),
                 Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+            zip.Dispose();
+
+            // A later run that day adds the files found then to the day's zip, once each.
+            RecordingsOfYesterday();
+            File.WriteAllBytes(Path.Combine(folder, $"{Yesterday}_23-00-00.mp3"), new byte[10]);
+            ArchiveService.Archive();
+            using ZipArchive again = ZipFile.OpenRead(Path.Combine(folder, Yesterday + ".zip"));
+            Assert.Equal(files.Append($"{Yesterday}_23-00-00.mp3").OrderBy(f => f), again.Entries.Select(e => e.Name).OrderBy(f => f));
         }
 
         [Fact]
@@ -194,6 +202,26 @@ namespace StreamRecorders2.Tests
             SettingsService.Save(settings);
             RecordingCleanupService.Cleanup();
             Assert.False(File.Exists(file));
+
+            // A blank path is the Recordings folder in the working directory, where recording
+            // then writes.
+            string before = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Recordings;
+            try
+            {
+                string fallback = Path.Combine("Recordings", "Old", "old.mp3");
+                Directory.CreateDirectory(Path.GetDirectoryName(fallback)!);
+                File.WriteAllText(fallback, "audio");
+                Thread.Sleep(50);
+                settings.RecordingsPath = "";
+                SettingsService.Save(settings);
+                RecordingCleanupService.Cleanup();
+                Assert.False(File.Exists(fallback));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = before;
+            }
         }
     }
 }

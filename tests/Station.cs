@@ -11,7 +11,6 @@ namespace StreamRecorders2.Tests
     /// </summary>
     public sealed class Station : IDisposable
     {
-        public const int MetaInt = 8192;
         private readonly byte[] header;
         private readonly byte[] body;
         private readonly int byteRate;
@@ -37,6 +36,7 @@ namespace StreamRecorders2.Tests
         public string Url => $"http://127.0.0.1:{Port}/";
         public string Title { get; set; } = "Artist - Song";
         public string ContentType { get; set; } = "audio/mpeg";
+        public int MetaInt { get; set; } = 8192;
         public int Connections => connections;
 
         public int Open
