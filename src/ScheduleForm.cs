@@ -20,6 +20,8 @@ namespace StreamRecorders2
 
 		private readonly Panel[,] slotPanels = new Panel[7, 12];
 
+		private Font dayFont;
+
 		public ScheduleForm(RecordingSchedule schedule)
 		{
 			// The table is created here, so this must run before CreateGrid, which must run before
@@ -34,6 +36,7 @@ namespace StreamRecorders2
 		private void CreateGrid()
 		{
 			string[] days = { "Mon", "Tue", "Wed", "Thur", "Fri", "Sat", "Sun" };
+			this.dayFont = new Font(this.Font, FontStyle.Bold);
 
 			for(int d = 0; d < DaysCount; d++)
 			{
@@ -42,7 +45,7 @@ namespace StreamRecorders2
 					Text = days[d],
 					Dock = DockStyle.Fill,
 					TextAlign = ContentAlignment.MiddleCenter,
-					Font = new Font(this.Font, FontStyle.Bold)
+					Font = this.dayFont
 				};
 
 				// Column 0 and row 0 hold the headers, hence the +1 offsets; the table needs 8
@@ -168,6 +171,10 @@ namespace StreamRecorders2
 				this.components.Dispose();
 			}
 			base.Dispose(disposing);
+			if(disposing)
+			{
+				this.dayFont?.Dispose();
+			}
 		}
 
 		private void InitializeComponent()
