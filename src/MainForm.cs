@@ -61,7 +61,7 @@ namespace StreamRecorders2
             {
                 // A saved Recording flag is not a running recording; every row starts at 🔴.
                 channel.Recording = false;
-                AddTestChannel(channel);
+                AddChannelRow(channel);
                 StartMonitoring(channel);
             }
 
@@ -140,7 +140,7 @@ namespace StreamRecorders2
         /// loops and timers can update them. All sizes are in 96-DPI units multiplied by dpiScale.
         /// Each button's Tag carries the channel, which the click handlers read back.
         /// </summary>
-        void AddTestChannel(ChannelInfo channel)
+        void AddChannelRow(ChannelInfo channel)
         {
             var tooltip = new ToolTip();
             var row = new Panel();
@@ -200,19 +200,19 @@ namespace StreamRecorders2
 
             channel.LevelLabel = level;
 
-            Button world = new Button();
+            Button play = new Button();
 
-            world.Text = "▶";
-            tooltip.SetToolTip(world, "Play");
-            world.Left = (int)(260 * dpiScale);
-            world.Top = (int)(12 * dpiScale);
-            world.Width = (int)(40 * dpiScale);
-            world.Height = (int)(25 * dpiScale);
-            world.Tag = channel;
+            play.Text = "▶";
+            tooltip.SetToolTip(play, "Play");
+            play.Left = (int)(260 * dpiScale);
+            play.Top = (int)(12 * dpiScale);
+            play.Width = (int)(40 * dpiScale);
+            play.Height = (int)(25 * dpiScale);
+            play.Tag = channel;
 
-            channel.PlayButton = world;
+            channel.PlayButton = play;
 
-            world.Click += BtnPlay_Click;
+            play.Click += BtnPlay_Click;
 
             var rec = new Button();
             rec.Text = "🔴";
@@ -245,16 +245,16 @@ namespace StreamRecorders2
 
             schedule.Click += BtnSchedule_Click;
 
-            Button btnSettings = new Button();
+            Button settings = new Button();
 
-            btnSettings.Text = "⚙";
-            tooltip.SetToolTip(btnSettings, "Settings");
+            settings.Text = "⚙";
+            tooltip.SetToolTip(settings, "Settings");
 
-            btnSettings.Left = (int)(410 * dpiScale);
-            btnSettings.Top = (int)(12 * dpiScale); btnSettings.Width = (int)(40 * dpiScale);
-            btnSettings.Height = (int)(25 * dpiScale);
+            settings.Left = (int)(410 * dpiScale);
+            settings.Top = (int)(12 * dpiScale); settings.Width = (int)(40 * dpiScale);
+            settings.Height = (int)(25 * dpiScale);
 
-            btnSettings.Tag = channel; btnSettings.Click += BtnSettings_Click;
+            settings.Tag = channel; settings.Click += BtnChannelSettings_Click;
 
             var del = new Button();
 
@@ -315,10 +315,10 @@ namespace StreamRecorders2
 
             row.Controls.Add(song);
             row.Controls.Add(level);
-            row.Controls.Add(world);
+            row.Controls.Add(play);
             row.Controls.Add(rec);
             row.Controls.Add(schedule);
-            row.Controls.Add(btnSettings);
+            row.Controls.Add(settings);
             row.Controls.Add(del);
             row.Controls.Add(listen);
             row.Controls.Add(meter1);
@@ -346,7 +346,7 @@ namespace StreamRecorders2
 
                 // A new channel starts paused, and monitoring begins when its Play button is
                 // pressed.
-                AddTestChannel(channel);
+                AddChannelRow(channel);
                 // The whole channel list is saved after each change.
                 ConfigService.Save(channels);
             }
@@ -627,7 +627,7 @@ namespace StreamRecorders2
         }
 
 
-        void BtnSettings_Click(object sender, EventArgs e)
+        void BtnChannelSettings_Click(object sender, EventArgs e)
         {
             Button btn = (Button)sender;
             ChannelInfo channel = (ChannelInfo)btn.Tag;
