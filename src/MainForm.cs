@@ -180,9 +180,6 @@ namespace StreamRecorders2
 
             var bitrate = new Label();
             bitrate.Text = "No bitrate";
-            bitrate.Left = 260;
-            bitrate.Top = 15;
-            bitrate.Width = 100;
 
             bitrate.Left = (int)(160 * dpiScale);
             bitrate.Top = (int)(15 * dpiScale);
@@ -1066,9 +1063,7 @@ namespace StreamRecorders2
                                     // ends the method quietly.
                                     try
                                     {
-                                        var readTask = stream.ReadAsync(buffer, 0, buffer.Length, linkedCts.Token);
-
-                                        int bytesRead = await readTask;
+                                        int bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, linkedCts.Token);
                                         channel.ActivityLevel = bytesRead;
 
                                         // ✅ Data received, reset the timeout

@@ -1,29 +1,15 @@
 using System;
 using System.Windows.Forms;
 using NAudio.Wave;
-
-using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
-
-using System;
 using System.IO;
 using System.Net.Http;
-using System.Threading;
-using System.Threading.Tasks;
-
 using NAudio.Codecs;
 using NAudio.Mixer;
 using NAudio.MediaFoundation;
 using NAudio.SoundFont;
-using NAudio.Wave;
-using System;
-using System.IO;
-using System.Net.Http;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace StreamRecorders2
 {

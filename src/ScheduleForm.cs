@@ -18,7 +18,7 @@ namespace StreamRecorders2
 		private Button btnCancel;
 		private Button btnOk;
 
-		private readonly Panel[,] slotPanels = new Panel[7, 12];
+		private readonly Panel[,] slotPanels = new Panel[DaysCount, SlotsPerDay];
 
 		private Font dayFont;
 

@@ -36,7 +36,7 @@ namespace StreamRecorders2
             // RMS is converted to dBFS. For example, an RMS of 0.1 gives 20 × log10(0.1) = -20 dB.
             // Zero RMS maps to the -96 floor instead of negative infinity.
             double db = rmsSample > 0 
-                ? 20 * Math.Log10(rmsSample) - 0.0
+                ? 20 * Math.Log10(rmsSample)
                 : -96;
 
             if (double.IsNaN(db) || double.IsInfinity(db))
